@@ -1,0 +1,10 @@
+using System.IO.IsolatedStorage;
+
+namespace evmefen.Models
+{
+    class Ads
+    {
+        public string AdImg { get; set; }
+        public string Link { get; set; }
+    }
+}

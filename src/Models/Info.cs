@@ -1,0 +1,6 @@
+namespace evmefen.Models
+{
+    class Info
+    {
+    }
+}
