@@ -71,7 +71,7 @@ namespace evmefen
                             lbHeading.Visibility = Visibility.Visible;
                             elipseWhite.Visibility = Visibility.Visible;
                             elipseImg.Visibility = Visibility.Visible;
-                            showImg.ImageSource = stuff[0].ShowImage + "?w=100&h=85&mode=crop";
+                            showImg.ImageSource = new BitmapImage(new Uri(stuff[0].ShowImage + "?w=100&h=85&mode=crop"));
                             lbHeading.Text = stuff[0].Heading;
                             lbSub.Text = stuff[0].Subheading;
                             // This check must come after the heading and subheading are set,
@@ -84,7 +84,7 @@ namespace evmefen
                             }
                             else
                             {
-                                imgURL.Source = stuff[0].ImageUrl + "?w=260&h=260";
+                                imgURL.Source = new BitmapImage(new Uri(stuff[0].ImageUrl + "?w=260&h=260"));
                             }
                             // If no stream is given, the play button is disabled, so BtnPlay_Click
                             // never builds a Uri from a null url. If the request fails, url and

@@ -65,7 +65,7 @@ namespace evmefen
                         lbSub.Text = dataObjects[1].Subheading;
                         if (dataObjects[1].ImageUrl != null)
                         {
-                            imgURL.Source = dataObjects[1].ImageUrl + "?w=260&h=260";
+                            imgURL.Source = new BitmapImage(new Uri(dataObjects[1].ImageUrl + "?w=260&h=260"));
                         }
 
                         url = dataObjects[1].StreamUrl;
@@ -105,7 +105,7 @@ namespace evmefen
                 lbSub.Text = dataObjects[1].Subheading;
                 if (dataObjects[1].ImageUrl != null)
                 {
-                    imgURL.Source = dataObjects[1].ImageUrl + "?w=260&h=260";
+                    imgURL.Source = new BitmapImage(new Uri(dataObjects[1].ImageUrl + "?w=260&h=260"));
                 }
 
                 url = dataObjects[1].StreamUrl;
