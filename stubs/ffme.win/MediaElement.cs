@@ -14,7 +14,6 @@ namespace Unosquare.FFME
             LoadedBehavior = MediaState.Manual,
             UnloadedBehavior = MediaState.Manual
         };
-        private Uri source;
 
         public MediaElement()
         {
@@ -43,10 +42,9 @@ namespace Unosquare.FFME
 
         public Uri Source
         {
-            get { return source; }
+            get { return player.Source; }
             set
             {
-                source = value;
                 player.Source = value;
                 if (LoadedBehavior == MediaState.Play)
                 {
