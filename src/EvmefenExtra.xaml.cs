@@ -98,7 +98,7 @@ namespace evmefen
                     }
                     else
                     {
-                        log.Fatal(log4net.Config.XmlConfigurator.Configure());
+                        log.Fatal(response);
                     }
 
                 }
@@ -111,40 +111,47 @@ namespace evmefen
         }
         private void GetDataGet()
         {
-            HttpClient client = new HttpClient();
-
-            client.BaseAddress = new Uri("http://api.radio-station.example/api/");
-
-            HttpResponseMessage response = client.GetAsync("NowPlaying/Get").Result;
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                var content = response.Content.ReadAsStringAsync().Result;
-                dynamic results = JsonConvert.DeserializeObject(content);
+                HttpClient client = new HttpClient();
 
-                SetBackgroundImage();
+                client.BaseAddress = new Uri("http://api.radio-station.example/api/");
 
-                lbHeading.Text = results[2].Heading;
-                lbSub.Text = results[2].Subheading;
+                HttpResponseMessage response = client.GetAsync("NowPlaying/Get").Result;
 
-                if (results[2].ImageUrl != null)
-                    imgURL.Source = new BitmapImage(new Uri(results[2].ImageUrl + "?w=260&h=260"));
-                url = results[2].StreamUrl;
-
-                if (url == null)
+                if (response.IsSuccessStatusCode)
                 {
+                    var content = response.Content.ReadAsStringAsync().Result;
+                    dynamic results = JsonConvert.DeserializeObject(content);
 
-                    BtnPlay.IsEnabled = false;
+                    SetBackgroundImage();
+
+                    lbHeading.Text = results[2].Heading;
+                    lbSub.Text = results[2].Subheading;
+
+                    if (results[2].ImageUrl != null)
+                        imgURL.Source = new BitmapImage(new Uri(results[2].ImageUrl + "?w=260&h=260"));
+                    url = results[2].StreamUrl;
+
+                    if (url == null)
+                    {
+
+                        BtnPlay.IsEnabled = false;
+                    }
+                    else
+                    {
+                        BtnPlay.IsEnabled = true;
+                    }
+
                 }
                 else
                 {
-                    BtnPlay.IsEnabled = true;
+                    log.Fatal(response);
                 }
-
             }
-            else
+            catch (Exception ex)
             {
-                log.Fatal(log4net.Config.XmlConfigurator.Configure());
+                log.Fatal(ex.Message, ex);
             }
         }
 
@@ -198,7 +205,10 @@ namespace evmefen
             // timer refresh is paused.
             if (!(bool)e.NewValue)
             {
-                worker.RunWorkerAsync();
+                if (!worker.IsBusy)
+                {
+                    worker.RunWorkerAsync(stopwatch.Elapsed.TotalSeconds);
+                }
                 Media.Stop();
                 BtnPlay.Content = FindResource("Play");
                 run = false;
@@ -220,9 +230,9 @@ namespace evmefen
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Zero means nothing was played since the page was last shown, so nothing is reported.
-            if (stopwatch.Elapsed.TotalSeconds > 0)
+            if ((double)e.Argument > 0)
             {
-                hp.CloseApp(stopwatch.Elapsed.TotalSeconds, "Stasie 2", starttime);
+                hp.CloseApp((double)e.Argument, "EVMEFEN Extra", starttime);
             }
 
         }

@@ -83,7 +83,7 @@ namespace evmefen
                     }
                     else
                     {
-                        log.Fatal(log4net.Config.XmlConfigurator.Configure());
+                        log.Fatal(response);
                     }
                 }
                 catch (Exception a)
@@ -95,33 +95,40 @@ namespace evmefen
 
         void GetDataGet()
         {
-            HttpClient client = new HttpClient { BaseAddress = new Uri("http://api.station.example/api/") };
-            HttpResponseMessage response = client.GetAsync("NowPlaying/Get").Result; // Blocking call!
-            if (response.IsSuccessStatusCode)
+            try
             {
-                dynamic dataObjects = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-                SetBackgroundImage();
-                lbHeading.Text = dataObjects[1].Heading;
-                lbSub.Text = dataObjects[1].Subheading;
-                if (dataObjects[1].ImageUrl != null)
+                HttpClient client = new HttpClient { BaseAddress = new Uri("http://api.station.example/api/") };
+                HttpResponseMessage response = client.GetAsync("NowPlaying/Get").Result; // Blocking call!
+                if (response.IsSuccessStatusCode)
                 {
-                    imgURL.Source = new BitmapImage(new Uri(dataObjects[1].ImageUrl + "?w=260&h=260"));
-                }
+                    dynamic dataObjects = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
+                    SetBackgroundImage();
+                    lbHeading.Text = dataObjects[1].Heading;
+                    lbSub.Text = dataObjects[1].Subheading;
+                    if (dataObjects[1].ImageUrl != null)
+                    {
+                        imgURL.Source = new BitmapImage(new Uri(dataObjects[1].ImageUrl + "?w=260&h=260"));
+                    }
 
-                url = dataObjects[1].StreamUrl;
+                    url = dataObjects[1].StreamUrl;
 
-                if (url == null)
-                {
-                    BtnPlay.IsEnabled = false;
+                    if (url == null)
+                    {
+                        BtnPlay.IsEnabled = false;
+                    }
+                    else
+                    {
+                        BtnPlay.IsEnabled = true;
+                    }
                 }
                 else
                 {
-                    BtnPlay.IsEnabled = true;
+                    log.Fatal(response);
                 }
             }
-            else
+            catch (Exception a)
             {
-                log.Fatal(response);
+                log.Fatal(a.Message, a);
             }
         }
 
@@ -176,8 +183,12 @@ namespace evmefen
         {
             if ((bool)e.NewValue == false)
             {
-                // Listening time is reported when the page is hidden, on a background thread.
-                worker.RunWorkerAsync();
+                // Listening time is reported when the page is hidden, on a background thread. It is
+                // read here, as showing the page again resets the stopwatch.
+                if (!worker.IsBusy)
+                {
+                    worker.RunWorkerAsync(stopwatch.Elapsed.TotalSeconds);
+                }
                 Media.Stop();
                 BtnPlay.Content = this.FindResource("Play");
                 run = false;
@@ -196,9 +207,9 @@ namespace evmefen
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Zero elapsed means nothing was played during this visit, so nothing is reported.
-            if (stopwatch.Elapsed.TotalSeconds > 0)
+            if ((double)e.Argument > 0)
             {
-                hp.CloseApp(stopwatch.Elapsed.TotalSeconds, "Stasie 2", starttime);
+                hp.CloseApp((double)e.Argument, "Stasie 2", starttime);
             }
         }
 
