@@ -86,9 +86,10 @@ namespace evmefen
                             {
                                 imgURL.Source = new BitmapImage(new Uri(stuff[0].ImageUrl + "?w=260&h=260"));
                             }
-                            // If no stream is given, the play button is disabled, so BtnPlay_Click
-                            // never builds a Uri from a null url. If the request fails, url and
-                            // the button keep their last values.
+                            // If no stream is given, the play button is disabled; the media key
+                            // still reaches BtnPlay_Click, which then fails on the null url before
+                            // counting any time. If the request fails, url and the button keep
+                            // their last values.
                             url = stuff[0].StreamUrl;
                             if (url == null)
                             {
@@ -182,6 +183,9 @@ namespace evmefen
             {
                 if (!Media.IsPlaying)
                 {
+                    // The media key reaches here with the button disabled, so a missing url
+                    // throws before any listening time is counted.
+                    Media.Source = new Uri(url);
                     // SAVEDATE keeps the start time of the first play in a session, so later stop
                     // and play presses do not move it. The stopwatch counts only the time spent
                     // playing.
@@ -192,7 +196,6 @@ namespace evmefen
                     SAVEDATE = false;
                     stopwatch.Start();
                     hp.DoTime(true);
-                    Media.Source = new Uri(url);
                     BtnPlay.Content = this.FindResource("Stop");
                     lbLog.Items.Add("Sound started");
                 }
@@ -232,7 +235,10 @@ namespace evmefen
         {
             if ((bool)e.NewValue == false)
             {
-                worker.RunWorkerAsync();
+                if (!worker.IsBusy)
+                {
+                    worker.RunWorkerAsync(stopwatch.Elapsed.TotalSeconds);
+                }
                 Media.Stop();
                 BtnPlay.Content = this.FindResource("Play");
                 run = false;
@@ -256,7 +262,7 @@ namespace evmefen
         {
             // This is zero when nothing was played since the last reset, and then nothing is
             // reported.
-            double timebetween = stopwatch.Elapsed.TotalSeconds;
+            double timebetween = (double)e.Argument;
             if(timebetween> 0)
             {
                 hp.CloseApp(timebetween, "EVMEFEN", starttime);
