@@ -67,7 +67,7 @@ namespace evmefen
                     {
                         OpenExtra_small.Visibility = Visibility.Hidden;
                     }
-                    else
+                    else if (LoadContent_Extra.Visibility != Visibility.Visible)
                     {
                         OpenExtra_small.Visibility = Visibility.Visible;
                     }
@@ -100,7 +100,7 @@ namespace evmefen
                     {
                         OpenExtra_small.Visibility = Visibility.Hidden;
                     }
-                    else
+                    else if (LoadContent_Extra.Visibility != Visibility.Visible)
                     {
                         OpenExtra_small.Visibility = Visibility.Visible;
                     }
