@@ -14,7 +14,7 @@ namespace evmefen
     /// </summary>
     public partial class Update : Window
     {
-        private Uri uri = new Uri("http://downloads.example/DesktopApp/player_setup.msi");
+        private Uri uri = new Uri("https://downloads.example/DesktopApp/player_setup.msi");
         private string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp/Evmefen_setup.msi");
         private bool isimportant;
         public Update(bool important)
@@ -63,6 +63,10 @@ namespace evmefen
             {
                 Process.Start(filename);
                 Environment.Exit(0);
+            }
+            else
+            {
+                MessageBox.Show(e.Error.Message);
             }
         }
 
