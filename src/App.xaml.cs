@@ -21,9 +21,10 @@ namespace evmefen
                 Unosquare.FFME.MediaElement.FFmpegDirectory = AppDomain.CurrentDomain.BaseDirectory + "Bin";
                 Unosquare.FFME.MediaElement.LoadFFmpeg();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                XmlConfigurator.Configure();
+                Log.Fatal(ex.Message, ex);
             }
             
         }
