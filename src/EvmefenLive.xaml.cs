@@ -86,10 +86,8 @@ namespace evmefen
                             {
                                 imgURL.Source = new BitmapImage(new Uri(stuff[0].ImageUrl + "?w=260&h=260"));
                             }
-                            // If no stream is given, the play button is disabled; the media key
-                            // still reaches BtnPlay_Click, which then fails on the null url before
-                            // counting any time. If the request fails, url and the button keep
-                            // their last values.
+                            // If no stream is given, the play button is disabled. If the request
+                            // fails, url and the button keep their last values.
                             url = stuff[0].StreamUrl;
                             if (url == null)
                             {
