@@ -86,9 +86,9 @@ namespace evmefen
                         log.Fatal(response);
                     }
                 }
-                catch (Exception a)
+                catch (Exception ex)
                 {
-                    log.Fatal(a.Message, a);
+                    log.Fatal(ex.Message, ex);
                 }
             }
         }
@@ -126,9 +126,9 @@ namespace evmefen
                     log.Fatal(response);
                 }
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
-                log.Fatal(a.Message, a);
+                log.Fatal(ex.Message, ex);
             }
         }
 
@@ -167,9 +167,9 @@ namespace evmefen
 
                 }
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
-                log.Fatal(a.Message, a);
+                log.Fatal(ex.Message, ex);
             }
         }
 
