@@ -35,10 +35,10 @@ namespace evmefen
             // Fetches once at construction so the page has content before the first timer tick;
             // the timer only starts on Loaded.
             GetDataGet();
-            Loaded += MyWindow_Loaded;
+            Loaded += Page_Loaded;
         }
 
-        void MyWindow_Loaded(object sender, RoutedEventArgs e)
+        void Page_Loaded(object sender, RoutedEventArgs e)
         {
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += GetDataGet;

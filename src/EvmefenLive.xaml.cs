@@ -31,10 +31,10 @@ namespace evmefen
             InitializeComponent();
             log4net.Config.XmlConfigurator.Configure();
             GetDataGet();
-            Loaded += MyWindow_Loaded;
+            Loaded += Page_Loaded;
         }
 
-        private void MyWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             DispatcherTimer dtClockTime = new DispatcherTimer();
             // DispatcherTimer ticks on the UI thread, which lets GetDataGet update the controls

@@ -33,10 +33,10 @@ namespace evmefen
 
             GetDataGet();
 
-            Loaded += MyWindow_Loaded;
+            Loaded += Page_Loaded;
         }
 
-        private void MyWindow_Loaded(object sender, RoutedEventArgs e) //timer start when window is loaded
+        private void Page_Loaded(object sender, RoutedEventArgs e) //timer start when page is loaded
         {
             DispatcherTimer dataTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(60) };
             dataTimer.Tick += GetDataGet;
