@@ -188,14 +188,12 @@ namespace evmefen
             if (LoadAd.Visibility == Visibility.Collapsed)
             {
                 LoadAd.Visibility = Visibility.Visible;
-                System.Windows.Rect workingArea = SystemParameters.WorkArea;
                 this.Left = this.Left - 290;
                 btnGroup.Margin = new Thickness(0, 7, 10, 0);
             }
             else
             {
                 LoadAd.Visibility = Visibility.Collapsed;
-                System.Windows.Rect workingArea = SystemParameters.WorkArea;
                 this.Left = this.Left + 290;
                 btnGroup.Margin = new Thickness(0, 7, 305, 0);
             }
