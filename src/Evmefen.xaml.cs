@@ -125,15 +125,15 @@ namespace evmefen
 
         private void OpenEvmefen_Click(object sender, RoutedEventArgs e)
         {
-            hide("evmefen");
+            show("evmefen");
         }
 
         private void OpenStasie_Click(object sender, RoutedEventArgs e)
         {
-            hide("stasie2");
+            show("stasie2");
         }
 
-        public void hide(string page)
+        public void show(string page)
         {
             if (page == "extra")
             {
@@ -241,7 +241,7 @@ namespace evmefen
 
         private void EvmefenExtra_Click(object sender, RoutedEventArgs e)
         {
-            hide("extra");
+            show("extra");
         }
     }
 }
