@@ -1,5 +1,3 @@
-using System.IO.IsolatedStorage;
-
 namespace evmefen.Models
 {
     class Ads
